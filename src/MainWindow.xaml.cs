@@ -106,11 +106,10 @@ namespace 网站搜索
                                 getUrllst(lbox.Items[y].ToString());
                             }
                         }
-
+                        // The next depth level starts at the first item added during this level,
+                        // so links followed at earlier levels are not fetched again.
+                        pl = count;
                     }
-                    // The next depth level starts scanning at the last item present after this
-                    // level, so links followed at earlier levels are not fetched again.
-                    pl = lbox.Items.Count - 1;
                 }
             }
             r = null;
