@@ -122,11 +122,10 @@ namespace 网站搜索
         }
         private void getUrllst(string Url)
         {
-            string urlmodel = @"(http|https)://.*?(?=/)";
+            string urlmodel = @"(http|https)://.*?(?=/|$)";
             Regex urlmodelregex = new Regex(urlmodel);
             if (urlmodelregex.IsMatch(Url))
             {
-                MatchCollection urlmodelmatch = urlmodelregex.Matches(Url);
                 try
                 {
                     string Pagesinfo = GetResponse(Url);
@@ -145,7 +144,7 @@ namespace 网站搜索
                             }
                             else
                             {
-                                urlxinxi = urlmodelmatch[0].Groups[0].Value + matches[i].Groups[0].Value;
+                                urlxinxi = new Uri(new Uri(Url), matches[i].Groups[0].Value).ToString();
                             }
                         }
 
