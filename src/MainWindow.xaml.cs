@@ -93,7 +93,7 @@ namespace 网站搜索
             // level further.
             if (cBox.Text.Trim() != "1")
             {
-                for (int i = 1; i <= int.Parse(cBox.Text); i++)
+                for (int i = 1; i < int.Parse(cBox.Text); i++)
                 {
                     {
                         // Count is read before the loop, so links added while this level is
