@@ -39,7 +39,7 @@ namespace 网站搜索
             this.DragMove();
         }
 
-        private void checkBox_Click(object sender, RoutedEventArgs e)
+        private void checkBox_video_Click(object sender, RoutedEventArgs e)
         {
             Refresh((CheckBox)sender, @"(?i)\.DVR-MS|\.DIVX|\.M4V|\.M2V|\.PART|\.VP6|\.RAM|\.RMM|\.SWF|\.TRP|\.FLC|\.FLI|\.AVI|\.ASF|\.WMV|\.AVS|\.FLV|\.MKV|\.MOV|\.3GP|\.MP4|\.MPG|\.MPEG|\.DAT|\.OGM|\.VOB|\.RM|\.RMVB|\.TS|\.TP|\.IFO|\.NSV|\.M2TS");
         }
@@ -84,8 +84,8 @@ namespace 网站搜索
             }
         }
 
-        private void Button4_Click(object sender, RoutedEventArgs e)
-        { try { getUrllst(tt.Text); } catch { }
+        private void btnSearch_Click(object sender, RoutedEventArgs e)
+        { try { getUrllst(txtUrl.Text); } catch { }
             int pl = 0;
             // Only links containing one of these page extensions are followed.
             Regex r = new Regex(@"\.shtml|\.html|\.asp|\.jsp|\.php|\.htm|\.shtm");
@@ -178,11 +178,11 @@ namespace 网站搜索
             return strText;
         }
 
-        private void tt_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void txtUrl_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
-                Button4_Click(sender, e);
+                btnSearch_Click(sender, e);
             }
         }
 
