@@ -11,7 +11,7 @@ namespace 网站搜索
 {
     public partial class MainWindow : Window
     {
-        private string[] str;
+        private string[] searchResults;
 
         public MainWindow()
         {
@@ -57,29 +57,29 @@ namespace 网站搜索
         }
 
         /// <summary>
-        /// Filters the snapshot from the last search, not the current list; before any search str
-        /// is null and nothing changes. Each box replaces the list on its own, so checked boxes do
-        /// not combine, and unchecking restores the whole snapshot.
+        /// Filters the snapshot from the last search, not the current list; before any search
+        /// searchResults is null and nothing changes. Each box replaces the list on its own, so
+        /// checked boxes do not combine, and unchecking restores the whole snapshot.
         /// </summary>
         private void Refresh(CheckBox c, string regString)
         {
-            if (c.IsChecked == true && str != null)
+            if (c.IsChecked == true && searchResults != null)
             {
                 lbox.Items.Clear();
                 // The pattern is not anchored, so an extension matches anywhere in the link, in
                 // any case.
                 Regex reg = new Regex(regString);
-                for (int i = 0; i < str.Length; i++)
+                for (int i = 0; i < searchResults.Length; i++)
                 {
-                    if (reg.IsMatch(str[i])) { lbox.Items.Add(str[i]); }
+                    if (reg.IsMatch(searchResults[i])) { lbox.Items.Add(searchResults[i]); }
                 }
             }
-            if (c.IsChecked == false && str != null)
+            if (c.IsChecked == false && searchResults != null)
             {
                 lbox.Items.Clear();
-                for (int i = 0; i < str.Length; i++)
+                for (int i = 0; i < searchResults.Length; i++)
                 {
-                    lbox.Items.Add(str[i]);
+                    lbox.Items.Add(searchResults[i]);
                 }
             }
         }
@@ -112,13 +112,11 @@ namespace 网站搜索
                     }
                 }
             }
-            r = null;
             Self_Move_Repeat(lbox);
             int c = lbox.Items.Count;
             // Snapshot of the deduplicated results, which the type filters work from.
-            str = null;
-            str = new string[c];
-            for (int i = 0; i < c; i++) { str[i] = lbox.Items[i].ToString(); }
+            searchResults = new string[c];
+            for (int i = 0; i < c; i++) { searchResults[i] = lbox.Items[i].ToString(); }
         }
         private void getUrllst(string Url)
         {
