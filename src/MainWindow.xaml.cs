@@ -86,7 +86,7 @@ namespace 网站搜索
 
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         { try { getUrllst(txtUrl.Text); } catch { }
-            int pl = 0;
+            int levelStart = 0;
             // Only links containing one of these page extensions are followed.
             Regex r = new Regex(@"\.shtml|\.html|\.asp|\.jsp|\.php|\.htm|\.shtm");
             // Depth 1 fetches only the entered page; each higher value follows page links one
@@ -99,7 +99,7 @@ namespace 网站搜索
                         // Count is read before the loop, so links added while this level is
                         // fetched wait for the next level.
                         int count = lbox.Items.Count;
-                        for (int y = pl; y < count; y++)
+                        for (int y = levelStart; y < count; y++)
                         {
                             if (r.IsMatch(lbox.Items[y].ToString()))
                             {
@@ -108,11 +108,11 @@ namespace 网站搜索
                         }
                         // The next depth level starts at the first item added during this level,
                         // so links followed at earlier levels are not fetched again.
-                        pl = count;
+                        levelStart = count;
                     }
                 }
             }
-            Self_Move_Repeat(lbox);
+            RemoveDuplicates(lbox);
             int c = lbox.Items.Count;
             // Snapshot of the deduplicated results, which the type filters work from.
             searchResults = new string[c];
@@ -187,7 +187,7 @@ namespace 网站搜索
         /// <summary>
         /// Keeps the first copy of each item; n items take up to n² comparisons.
         /// </summary>
-        private void Self_Move_Repeat(ListBox listBox)
+        private void RemoveDuplicates(ListBox listBox)
         {
             for (int i = 0; i < listBox.Items.Count; i++)
             {
