@@ -153,16 +153,16 @@ namespace 网站搜索
             }
         }
 
-        public string GetResponse(string key)
+        public string GetResponse(string url)
         {
-            if (key != "")
+            if (url != "")
             {
                 HttpClient http = new HttpClient();
                 // Blocks the UI thread until the page is read.
-                string context = http.GetAsync(key).Result.Content.ReadAsStringAsync().Result;
+                string content = http.GetAsync(url).Result.Content.ReadAsStringAsync().Result;
                 // Removing CRLF lets the lazy link patterns, whose dot stops at line breaks, match
                 // values split over lines.
-                return context.Replace("\r\n", "");
+                return content.Replace("\r\n", "");
             }
             else
                 return "";
