@@ -226,15 +226,14 @@ namespace 网站搜索
 
             sfd.Filter = "TXT文本|*.txt";
             sfd.FileName = "网址" + DateTime.Now.ToString("hh-mm-ss");
-            List<string> n = new List<string>();
+            List<string> urls = new List<string>();
             for (var i = 0; i < lbox.Items.Count; i++)
             {
-                var text = lbox.Items[i].ToString();
-                n.Add(text);
+                urls.Add(lbox.Items[i].ToString());
             }
             if (sfd.ShowDialog() == true)
             {
-                WriteListToTextFile(n, sfd.FileName);
+                WriteListToTextFile(urls, sfd.FileName);
             }
         }
 
